@@ -1,0 +1,42 @@
+using System;
+using System.Windows.Forms;
+using MyNRDesigner.Forms;
+
+namespace MyNRDesigner
+{
+    public class Program
+    {
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(ThreadException);
+			//----- Load xp visual styles
+			try
+			{
+				// Visual styles are only switched on for NT-family Windows, major version 5 or
+				// later. Any failure is ignored so that start-up continues.
+				if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 5)
+				{
+					Application.EnableVisualStyles();
+					Application.DoEvents();
+				}
+			}
+			catch{}
+   
+            MainForm formMain = new MainForm();
+
+            if (args.Length > 0)
+            {
+                formMain.FileName = args[0].ToString();
+            }
+
+            // The handler attached earlier takes UI-thread exceptions and does nothing with them,
+            // so the loop keeps running after such an error.
+            Application.Run(formMain);
+        }
+
+        private static void ThreadException (object sender, System.Threading.ThreadExceptionEventArgs e)
+        {
+        }
+    }
+}
