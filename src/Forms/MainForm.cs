@@ -1731,6 +1731,7 @@ namespace MyNRDesigner.Forms
 				saveFile.FileName = _fileName;
 				if (fileName != "")
 				{
+					em.FileName = fileName;
 					this._report.Export(em);
 				}
 			}
