@@ -307,6 +307,12 @@ namespace NeoDataType.MyNeoReport
 		/// <summary>Prints the report through an exporter.</summary>
 		public void Export(ExportManagerBase exporter)
 		{
+			exporter.Export(PrintPages());
+		}
+
+		/// <summary>Prints the report into page images.</summary>
+		internal PreviewPageInfo[] PrintPages()
+		{
 			PrintController old = _engine.PrintController;
 			PreviewPrintController controller = new PreviewPrintController();
 			_engine.PrintController = controller;
@@ -318,7 +324,7 @@ namespace NeoDataType.MyNeoReport
 			{
 				_engine.PrintController = old;
 			}
-			exporter.Export(controller.GetPreviewPageInfo());
+			return controller.GetPreviewPageInfo();
 		}
 		#endregion
 	}

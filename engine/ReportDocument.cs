@@ -38,7 +38,7 @@ namespace NeoDataType.MyNeoReport
 		protected override void OnBeginPrint(PrintEventArgs e)
 		{
 			base.OnBeginPrint(e);
-			_report.OnBeginPrint(this.PrintController is PreviewPrintController || e.PrintAction == PrintAction.PrintToPreview);
+			_report.OnBeginPrint(this.PrintController != null && this.PrintController.IsPreview);
 			_bands = BuildBands();
 			_next = 0;
 			_prepared = -1;

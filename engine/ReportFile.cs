@@ -103,11 +103,6 @@ namespace NeoDataType.MyNeoReport
 		{
 			Type type = FindType(report, element.GetAttribute("Type"));
 			ObjectBase obj = (ObjectBase)Activator.CreateInstance(type);
-			if (obj is Section)
-			{
-				// Sections are created with a default data source: the file says which one they have.
-				((Section)obj).DataSource = null;
-			}
 			foreach (XmlElement child in element.ChildNodes)
 			{
 				if (child.Name == "Property")

@@ -1,19 +1,22 @@
 using System;
+using System.Drawing;
+using System.Drawing.Printing;
 using System.Windows.Forms;
 
 namespace NeoDataType.MyNeoReport.UI
 {
 	/// <summary>
-	/// Shows the printed pages of a report, with a toolbar to print it and to open another report.
+	/// Shows the printed pages of a report, one under the other, with a toolbar to print it and to open another report.
 	/// </summary>
 	public class Preview : UserControl
 	{
 		private ToolStrip previewToolbar;
 		private ToolStripButton tsbOpenReport;
 		private ToolStripButton tsbPrint;
-		private PrintPreviewControl previewControl;
+		private FlowLayoutPanel pagesPanel;
 		private Report _report;
 		private int _zoom = 100;
+		private PreviewPageInfo[] _pages = new PreviewPageInfo[0];
 
 		/// <summary>Creates the preview.</summary>
 		public Preview()
@@ -26,7 +29,7 @@ namespace NeoDataType.MyNeoReport.UI
 			this.previewToolbar = new System.Windows.Forms.ToolStrip();
 			this.tsbOpenReport = new System.Windows.Forms.ToolStripButton();
 			this.tsbPrint = new System.Windows.Forms.ToolStripButton();
-			this.previewControl = new System.Windows.Forms.PrintPreviewControl();
+			this.pagesPanel = new System.Windows.Forms.FlowLayoutPanel();
 			this.previewToolbar.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -48,14 +51,18 @@ namespace NeoDataType.MyNeoReport.UI
 			this.tsbPrint.Name = "tsbPrint";
 			this.tsbPrint.Text = "Print";
 			// 
-			// previewControl
+			// pagesPanel
 			// 
-			this.previewControl.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.previewControl.Name = "previewControl";
+			this.pagesPanel.AutoScroll = true;
+			this.pagesPanel.BackColor = System.Drawing.SystemColors.AppWorkspace;
+			this.pagesPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.pagesPanel.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
+			this.pagesPanel.Name = "pagesPanel";
+			this.pagesPanel.WrapContents = false;
 			// 
 			// Preview
 			// 
-			this.Controls.Add(this.previewControl);
+			this.Controls.Add(this.pagesPanel);
 			this.Controls.Add(this.previewToolbar);
 			this.Name = "Preview";
 			this.Size = new System.Drawing.Size(400, 300);
@@ -79,7 +86,7 @@ namespace NeoDataType.MyNeoReport.UI
 			set
 			{
 				_zoom = value;
-				this.previewControl.Zoom = value / 100.0;
+				ShowPages();
 			}
 		}
 
@@ -93,9 +100,23 @@ namespace NeoDataType.MyNeoReport.UI
 		/// <summary>Prints the report into the preview.</summary>
 		public void ShowPreview()
 		{
-			this.previewControl.Document = _report.Engine;
-			this.previewControl.InvalidatePreview();
-			this.previewControl.Refresh();
+			_pages = _report.PrintPages();
+			ShowPages();
+		}
+
+		/// <summary>Shows the printed pages at the zoom (a hundredth of an inch a pixel at 100%).</summary>
+		private void ShowPages()
+		{
+			this.pagesPanel.Controls.Clear();
+			foreach (PreviewPageInfo page in _pages)
+			{
+				PictureBox picture = new PictureBox();
+				picture.BackColor = Color.White;
+				picture.Image = page.Image;
+				picture.SizeMode = PictureBoxSizeMode.StretchImage;
+				picture.Size = new Size(page.PhysicalSize.Width * _zoom / 100, page.PhysicalSize.Height * _zoom / 100);
+				this.pagesPanel.Controls.Add(picture);
+			}
 		}
 
 		private void previewToolbar_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
