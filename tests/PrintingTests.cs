@@ -8,16 +8,22 @@ namespace MyNRDesigner.Tests
 {
 	public class PrintingTests
 	{
-		/// <summary>A report whose page holds 900 units of bands, with the given section heights.</summary>
+		/// <summary>A report on the test page, with the given section heights.</summary>
 		internal static Report NewReport(int header, int detail, int footer)
 		{
 			Report report = new Report();
-			report.Engine.DefaultPageSettings.PaperSize = new PaperSize("Test", 850, 1100);
-			report.Engine.DefaultPageSettings.Margins = new Margins(100, 100, 100, 100);
+			SetTestPage(report);
 			report.Page.Sections[0].Height = header;
 			report.Page.Sections[1].Height = detail;
 			report.Page.Sections[2].Height = footer;
 			return report;
+		}
+
+		/// <summary>A page of 850 x 1100 with margins of 100: 650 x 900 for the bands.</summary>
+		internal static void SetTestPage(Report report)
+		{
+			report.Engine.DefaultPageSettings.PaperSize = new PaperSize("Test", 850, 1100);
+			report.Engine.DefaultPageSettings.Margins = new Margins(100, 100, 100, 100);
 		}
 
 		internal static int PrintPages(Report report)
@@ -122,8 +128,7 @@ namespace MyNRDesigner.Tests
 			Assert.False(loaded.NeedCompile);
 			Report copy = new Report();
 			loaded.CopyTo(copy);
-			copy.Engine.DefaultPageSettings.PaperSize = new PaperSize("Test", 850, 1100);
-			copy.Engine.DefaultPageSettings.Margins = new Margins(100, 100, 100, 100);
+			SetTestPage(copy);
 			// three rows of 100 fit one page; grown to 900 they take a page each
 			Assert.Equal(3, PrintPages(copy));
 		}
