@@ -34,6 +34,7 @@ namespace MyNRDesigner
 		{
 			Load();
 			_values[name] = value;
+			Directory.CreateDirectory(Path.GetDirectoryName(FileName));
 			StreamWriter writer = new StreamWriter(FileName);
 			try
 			{

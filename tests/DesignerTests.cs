@@ -99,13 +99,12 @@ namespace MyNRDesigner.Tests
 			File.WriteAllText(old, "<MyNeoReport><Object Type=\"NeoDataType.MyNeoReport.Page\"><Object Type=\"NeoDataType.MyNeoReport.Section\" Name=\"Body\" /></Object></MyNeoReport>");
 			using (DesignerDriver d = new DesignerDriver(null))
 			{
-				DesignerDriver.Run(delegate { d.Toolbar("tsbOpenReport"); }, DesignerDriver.Press("Open MyNeoReport", Path.GetFileName(file), "Open"));
+				DesignerDriver.Run(delegate { d.Toolbar("tsbOpenReport"); }, DesignerDriver.Press("Open MyNeoReport", file, "Open"));
 				Assert.Equal(file, d.Report.FileName);
 				Assert.Equal("Title", d.Tree.Nodes[0].Nodes[0].Nodes[1].Text);
 
-				((OpenFileDialog)d.Get("openFile")).FilterIndex = 2;
 				DesignerDriver.Run(delegate { d.Toolbar("tsbOpenReport"); },
-					DesignerDriver.Press("Open MyNeoReport", Path.GetFileName(old), "Open"),
+					DesignerDriver.Press("Open MyNeoReport", old, "Open"),
 					DesignerDriver.Reply("Open report", DialogResult.OK));
 				Assert.Equal(Path.ChangeExtension(old, ".mr6"), d.Report.FileName);
 				Assert.True(File.Exists(d.Report.FileName));
@@ -127,7 +126,7 @@ namespace MyNRDesigner.Tests
 				Assert.Contains("NeoDataType.MyNeoReport.FieldItem", File.ReadAllText(file));
 
 				DesignerDriver.Run(delegate { ((ToolStripMenuItem)d.Get("saveReportAsMenuItem")).PerformClick(); },
-					DesignerDriver.Press(null, Path.GetFileName(other), "Save"));
+					DesignerDriver.Press(null, other, "Save"));
 				Assert.Equal(File.ReadAllText(file), File.ReadAllText(other));
 				Assert.Equal(other, d.Report.FileName);
 			}
@@ -198,7 +197,7 @@ namespace MyNRDesigner.Tests
 
 				PictureItem picture = (PictureItem)d.Report.Page.Sections[2].Items[0];
 				d.ClickNode(picture, false);
-				DesignerDriver.Run(delegate { d.ClickOption("Browse for image..."); }, DesignerDriver.Press("Open", Path.GetFileName(png), "Open"));
+				DesignerDriver.Run(delegate { d.ClickOption("Browse for image..."); }, DesignerDriver.Press("Open", png, "Open"));
 				Assert.Equal(new Size(5, 4), picture.Image.Size);
 				Assert.Same(picture, d.Grid.SelectedObject);
 			}
@@ -222,7 +221,7 @@ namespace MyNRDesigner.Tests
 				d.ClickNode(d.Report.Page, false);
 				DesignerDriver.Run(delegate { d.ClickOption("Add custom items..."); },
 					DesignerDriver.Press("Custom items libraries", null, "Add..."),
-					DesignerDriver.Press("Add a library", Path.GetFileName(library), "Open"),
+					DesignerDriver.Press("Add a library", library, "Open"),
 					DesignerDriver.Press("Custom items libraries", null, "Close"));
 				Assert.Equal(new object[] { library }, d.Report.Configuration.ReferencedFiles.ToArray());
 				d.ClickNode(d.Report.Page.Sections[2], false);
@@ -331,7 +330,7 @@ namespace MyNRDesigner.Tests
 				ToolStripItem exporter = ((ToolStripMenuItem)d.Get("exportToMenuItem")).DropDownItems[0];
 				Assert.Equal("PNG images", exporter.Text);
 				DesignerDriver.Run(delegate { exporter.PerformClick(); },
-					DesignerDriver.Press(null, Path.GetFileName(target), "Save"));
+					DesignerDriver.Press(null, target, "Save"));
 				Assert.Equal(0x89, File.ReadAllBytes(target)[0]);
 			}
 		}
