@@ -120,7 +120,6 @@ namespace NeoDataType.MyNeoReport
 				{
 					break;
 				}
-				band.Section.CurrentRow = band.Row;
 				foreach (ItemBase item in band.Section.Items)
 				{
 					item.Draw(e.Graphics, new Rectangle(area.Left + item.X, y + item.Y, item.Width, item.Height), false);
