@@ -28,10 +28,7 @@ namespace MyNRDesigner.Tests
 
 		internal static int PrintPages(Report report)
 		{
-			PreviewPrintController controller = new PreviewPrintController();
-			report.Engine.PrintController = controller;
-			report.Engine.Print();
-			return controller.GetPreviewPageInfo().Length;
+			return report.PrintPages().Length;
 		}
 
 		[Fact]
