@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -16,6 +17,9 @@ namespace NeoDataType.MyNeoReport
 	{
 		/// <summary>Font of the items' text.</summary>
 		protected static readonly Font TextFont = new Font(FontFamily.GenericSansSerif, 10f);
+
+		/// <summary>Lays a text out without its own clip: DrawText clips to the bounds itself.</summary>
+		private static readonly StringFormat TextFormat = new StringFormat(StringFormatFlags.NoClip);
 
 		private string _name = "";
 		private int _x;
@@ -98,10 +102,17 @@ namespace NeoDataType.MyNeoReport
 		/// <summary>Draws the item in the given bounds; design draws it as the designer shows it.</summary>
 		protected internal abstract void Draw(Graphics g, Rectangle bounds, bool design);
 
-		/// <summary>Draws a text in the bounds.</summary>
+		/// <summary>
+		/// Draws a text in the bounds, clipped to them. The text is laid out from the bounds' corner
+		/// moved to the origin: on Mono's printer graphics a layout rectangle's place and clip land elsewhere.
+		/// </summary>
 		protected void DrawText(Graphics g, string text, Rectangle bounds)
 		{
-			g.DrawString(text, TextFont, Brushes.Black, bounds);
+			GraphicsState state = g.Save();
+			g.SetClip(bounds, CombineMode.Intersect);
+			g.TranslateTransform(bounds.X, bounds.Y);
+			g.DrawString(text, TextFont, Brushes.Black, new RectangleF(0, 0, bounds.Width, bounds.Height), TextFormat);
+			g.Restore(state);
 		}
 
 		/// <summary>Runs an action of the item.</summary>

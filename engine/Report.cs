@@ -66,6 +66,7 @@ namespace NeoDataType.MyNeoReport
 		private ReportDocument _engine;
 		private bool _isPreviewing;
 		private string _compiledScript;
+		private Type _scriptType;
 		private object _scriptObject;
 
 		/// <summary>Raised before the rows are read and the first page printed.</summary>
@@ -166,13 +167,15 @@ namespace NeoDataType.MyNeoReport
 			return ReportFile.Write(this);
 		}
 
-		/// <summary>Copies the report, its file name and its compiled script into another one.</summary>
+		/// <summary>Copies the report, its file name, its compiled script and its page settings into another one, which prints on the same printer settings.</summary>
 		public void CopyTo(Report report)
 		{
 			report._fileName = _fileName;
 			ReportFile.Read(report, GetSource());
+			report._engine.PrinterSettings = _engine.PrinterSettings;
+			report._engine.DefaultPageSettings = (PageSettings)_engine.DefaultPageSettings.Clone();
 			report._compiledScript = _compiledScript;
-			report._scriptObject = _scriptObject;
+			report._scriptType = _scriptType;
 		}
 
 		/// <summary>Loads a referenced file: a .dll relative to the report's folder, else an assembly name.</summary>
@@ -235,7 +238,7 @@ namespace NeoDataType.MyNeoReport
 			{
 				return false;
 			}
-			_scriptObject = results.CompiledAssembly.CreateInstance(SCRIPT_CLASS);
+			_scriptType = results.CompiledAssembly.GetType(SCRIPT_CLASS);
 			_compiledScript = _page.Script;
 			return true;
 		}
@@ -258,10 +261,11 @@ namespace NeoDataType.MyNeoReport
 		#endregion
 
 		#region Printing
-		/// <summary>Called by the engine when the printing starts.</summary>
+		/// <summary>Called by the engine when the printing starts: each printing runs a new instance of the compiled script.</summary>
 		internal void OnBeginPrint(bool previewing)
 		{
 			_isPreviewing = previewing;
+			_scriptObject = _scriptType == null ? null : Activator.CreateInstance(_scriptType);
 			if (BeginPrint != null)
 			{
 				BeginPrint(this, new ReportBeginPrintEventArgs());
@@ -304,9 +308,13 @@ namespace NeoDataType.MyNeoReport
 			return result;
 		}
 
-		/// <summary>Prints the report through an exporter.</summary>
+		/// <summary>Prints the report through an exporter, compiling first a script that needs it.</summary>
 		public void Export(ExportManagerBase exporter)
 		{
+			if (this.NeedCompile)
+			{
+				CompileScript();
+			}
 			exporter.Export(PrintPages());
 		}
 

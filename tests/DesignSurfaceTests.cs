@@ -58,7 +58,7 @@ namespace MyNRDesigner.Tests
 			}
 		}
 
-		/// <summary>Bands: Header area (10,28)-(660,128), Detail area (10,156)-(660,256); A at (30,38), B at (210,38).</summary>
+		/// <summary>Bands, as wide as the printable width: Header area from (10,28) to y 128, Detail area from (10,156) to y 256; A at (30,38), B at (210,38).</summary>
 		private static Surface ShowSurface(Form form, Page page)
 		{
 			foreach (string name in new string[] { "A", "B" })

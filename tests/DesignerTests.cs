@@ -318,6 +318,11 @@ namespace MyNRDesigner.Tests
 				ToolStripMenuItem item = (ToolStripMenuItem)d.Get("selectPrinterMenuItem");
 				DesignerDriver.Run(delegate { item.PerformClick(); }, DesignerDriver.Reply("Print", DialogResult.OK));
 				Assert.Equal("Set printer... [" + d.Report.Engine.PrinterSettings.PrinterName + "]", item.Text);
+
+				// the preview's copy prints on the printer chosen for the report (stubs/printer's second queue)
+				d.Report.Engine.PrinterSettings.PrinterName = "PDF2";
+				((TabControl)d.Get("designerTabs")).SelectedIndex = 1;
+				Assert.Equal("PDF2", ((Preview)d.Get("_preview")).Report.Engine.PrinterSettings.PrinterName);
 			}
 		}
 

@@ -112,7 +112,7 @@ namespace MyNRDesigner.Tests
 		public void BeforePrintScriptMethodChangesWhatPrints()
 		{
 			Report report = NewReport(0, 100, 0);
-			report.Page.Script = "public void Grow(Section s)\n{\n\ts.Height = 900;\n}";
+			report.Page.Script = "int rows;\npublic void Grow(Section s)\n{\n\trows++;\n\ts.Height = rows <= 3 ? 900 : 100;\n}";
 			report.Page.Sections[1].BeforePrint = "Grow";
 			TableDataSource table = (TableDataSource)report.Page.Sections[1].DataSource;
 			table.Columns = "A";
@@ -126,17 +126,21 @@ namespace MyNRDesigner.Tests
 			Report copy = new Report();
 			loaded.CopyTo(copy);
 			SetTestPage(copy);
-			// three rows of 100 fit one page; grown to 900 they take a page each
+			// three rows of 100 fit one page; grown to 900 they take a page each, in every printing
+			Assert.Equal(3, PrintPages(copy));
 			Assert.Equal(3, PrintPages(copy));
 		}
 
 		[Fact]
 		public void ExporterWritesTheFilesNamedByItsFileName()
 		{
-			Report report = NewReport(0, 900, 0);
+			Report report = NewReport(0, 100, 0);
 			TableDataSource table = (TableDataSource)report.Page.Sections[1].DataSource;
 			table.Columns = "A";
 			table.Rows = "1\n2";
+			// the export compiles the script that grows each row to a page
+			report.Page.Script = "public void Grow(Section s)\n{\n\ts.Height = 900;\n}";
+			report.Page.Sections[1].BeforePrint = "Grow";
 			PngExportManager exporter = new PngExportManager("/some/report.mr6");
 			Assert.Equal("/some/report.png", exporter.FileName);
 			string file = ReportModelTests.TempFile(".png");

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Printing;
 using System.Windows.Forms;
 
 namespace NeoDataType.MyNeoReport.UI
@@ -102,7 +103,6 @@ namespace NeoDataType.MyNeoReport.UI
 	{
 		private const int MARGIN = 10;
 		private const int TITLE_HEIGHT = 18;
-		private const int PAGE_WIDTH = 650;
 		private const int GRIP = 6;
 		private const int GUIDE_STEP = 50;
 
@@ -198,14 +198,27 @@ namespace NeoDataType.MyNeoReport.UI
 		{
 			Section[] sections = _page == null ? new Section[0] : _page.Sections;
 			Rectangle[] areas = new Rectangle[sections.Length];
+			int width = GetPageWidth();
 			int y = MARGIN;
 			for (int i = 0; i < sections.Length; i++)
 			{
-				areas[i] = new Rectangle(MARGIN, y + TITLE_HEIGHT, PAGE_WIDTH, sections[i].Height);
+				areas[i] = new Rectangle(MARGIN, y + TITLE_HEIGHT, width, sections[i].Height);
 				y = areas[i].Bottom + MARGIN;
 			}
-			this.AutoScrollMinSize = new Size(PAGE_WIDTH + 2 * MARGIN, y);
+			this.AutoScrollMinSize = new Size(width + 2 * MARGIN, y);
 			return areas;
+		}
+
+		/// <summary>Gets the printable width of the report's page settings: the paper's width less the side margins.</summary>
+		private int GetPageWidth()
+		{
+			if (_page == null)
+			{
+				return 0;
+			}
+			PageSettings settings = _page.Report.Engine.DefaultPageSettings;
+			int paperWidth = settings.Landscape ? settings.PaperSize.Height : settings.PaperSize.Width;
+			return paperWidth - settings.Margins.Left - settings.Margins.Right;
 		}
 
 		private Rectangle GetItemBounds(ItemBase item, Rectangle area)
