@@ -39,35 +39,55 @@ namespace NeoDataType.MyNeoReport
 		public string Name
 		{
 			get { return _name; }
-			set { _name = value; }
+			set
+			{
+				_name = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Left of the item in its section.</summary>
 		public int X
 		{
 			get { return _x; }
-			set { _x = value; }
+			set
+			{
+				_x = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Top of the item in its section.</summary>
 		public int Y
 		{
 			get { return _y; }
-			set { _y = value; }
+			set
+			{
+				_y = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Width of the item.</summary>
 		public int Width
 		{
 			get { return _width; }
-			set { _width = value; }
+			set
+			{
+				_width = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Height of the item.</summary>
 		public int Height
 		{
 			get { return _height; }
-			set { _height = value; }
+			set
+			{
+				_height = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Gets the section of the item.</summary>
@@ -113,6 +133,16 @@ namespace NeoDataType.MyNeoReport
 			g.TranslateTransform(bounds.X, bounds.Y);
 			g.DrawString(text, TextFont, Brushes.Black, new RectangleF(0, 0, bounds.Width, bounds.Height), TextFormat);
 			g.Restore(state);
+		}
+
+		/// <summary>Raises Changed on the item, then on its section.</summary>
+		protected internal override void OnChanged()
+		{
+			base.OnChanged();
+			if (_section != null)
+			{
+				_section.OnChanged();
+			}
 		}
 
 		/// <summary>Runs an action of the item.</summary>
@@ -166,7 +196,11 @@ namespace NeoDataType.MyNeoReport
 		public string Field
 		{
 			get { return _field; }
-			set { _field = value == null ? "" : value; }
+			set
+			{
+				_field = value == null ? "" : value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Gets the field's value in the current row, as text.</summary>
@@ -203,7 +237,11 @@ namespace NeoDataType.MyNeoReport
 		public string Text
 		{
 			get { return _text; }
-			set { _text = value; }
+			set
+			{
+				_text = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Draws the text.</summary>
@@ -241,7 +279,11 @@ namespace NeoDataType.MyNeoReport
 		public Image Image
 		{
 			get { return _image; }
-			set { _image = value; }
+			set
+			{
+				_image = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Draws the picture stretched to the bounds.</summary>

@@ -12,6 +12,9 @@ namespace NeoDataType.MyNeoReport
 	{
 		private ActionManager _actionManager;
 
+		/// <summary>Raised when a property that the design surface shows changes, on this object or on one it holds.</summary>
+		public event EventHandler Changed;
+
 		/// <summary>Creates the object and its action manager.</summary>
 		protected ObjectBase()
 		{
@@ -23,6 +26,15 @@ namespace NeoDataType.MyNeoReport
 		public ActionManager ActionManager
 		{
 			get { return _actionManager; }
+		}
+
+		/// <summary>Raises Changed.</summary>
+		protected internal virtual void OnChanged()
+		{
+			if (Changed != null)
+			{
+				Changed(this, EventArgs.Empty);
+			}
 		}
 
 		/// <summary>Runs the action with the given key; unknown keys do nothing.</summary>

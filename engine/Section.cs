@@ -31,14 +31,22 @@ namespace NeoDataType.MyNeoReport
 		public string Name
 		{
 			get { return _name; }
-			set { _name = value; }
+			set
+			{
+				_name = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Height of the section (hundredths of an inch).</summary>
 		public int Height
 		{
 			get { return _height; }
-			set { _height = value; }
+			set
+			{
+				_height = value;
+				OnChanged();
+			}
 		}
 
 		/// <summary>Name of a script method taking the Section, called each time the section prints.</summary>
@@ -75,6 +83,16 @@ namespace NeoDataType.MyNeoReport
 				{
 					value.Section = this;
 				}
+			}
+		}
+
+		/// <summary>Raises Changed on the section, then on its page.</summary>
+		protected internal override void OnChanged()
+		{
+			base.OnChanged();
+			if (_page != null)
+			{
+				_page.OnChanged();
 			}
 		}
 

@@ -156,6 +156,26 @@ namespace MyNRDesigner.Tests
 		}
 
 		[Fact]
+		public void GridEditRepaintsTheDesignSurface()
+		{
+			using (DesignerDriver d = new DesignerDriver(SampleReport()))
+			{
+				PageControl page = (PageControl)d.Get("_pageControl");
+				d.ClickNode(d.Report.Page.Sections[0].Items[0], false);
+				Application.DoEvents();
+				int paints = 0;
+				page.Paint += delegate { paints++; };
+				d.EditProperty("X", 40);
+				for (int i = 0; i < 50 && paints == 0; i++)
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(20);
+				}
+				Assert.True(paints > 0);
+			}
+		}
+
+		[Fact]
 		public void SectionOptionsAddItems()
 		{
 			using (DesignerDriver d = new DesignerDriver(null))

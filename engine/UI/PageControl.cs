@@ -137,8 +137,22 @@ namespace NeoDataType.MyNeoReport.UI
 		/// <summary>Shows a page.</summary>
 		public void SetPage(Page page)
 		{
+			if (_page != null)
+			{
+				_page.Changed -= new EventHandler(page_Changed);
+			}
 			_page = page;
+			if (_page != null)
+			{
+				_page.Changed += new EventHandler(page_Changed);
+			}
 			_selected.Clear();
+			Invalidate();
+		}
+
+		/// <summary>Repaints the page when a property of it, of a section or of an item changes.</summary>
+		private void page_Changed(object sender, EventArgs e)
+		{
 			Invalidate();
 		}
 
