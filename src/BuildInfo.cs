@@ -70,11 +70,11 @@ namespace MyNRDesigner
         {
             get
             {
-                // Location is empty for an assembly that is loaded from bytes, so the time
-                // returned then does not come from the assembly's own file.
+                // Location is empty for an assembly that is loaded from bytes: the time
+                // returned then is that of a missing file, not of the assembly's own file.
                 string filepath = _assembly.Location;
                 // This is the file's local last-write time, not a date stored in the assembly.
-                DateTime dt = File.GetLastWriteTime(filepath);
+                DateTime dt = filepath.Length > 0 ? File.GetLastWriteTime(filepath) : DateTime.FromFileTime(0);
                 return dt;
             }
         }

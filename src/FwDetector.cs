@@ -63,7 +63,7 @@ namespace MyNRDesigner
             }
             catch
             {
-                return true;
+                return false;
             }
         }
         public static int GetNetfx10SPLevel()
@@ -110,7 +110,9 @@ namespace MyNRDesigner
         public static int GetNetfx11SPLevel()
         {
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(NET_FX_11_SPx_REG_KEY_NAME);
-            // An absent SP value yields -1.
+            // An absent key or SP value yields -1.
+            if (rk == null)
+                return -1;
             int iRet = (int)rk.GetValue(NET_FX_11_SPx_REG_KEY_VALUE, -1);
             rk.Close();
 

@@ -838,7 +838,7 @@ namespace MyNRDesigner
             reportTreePanel.ExpandAll();
 
             reportTreePanel.Select(reportTreePanel.GetNode(selectedItems));
-            propertyGrid1.SelectedObject = selectedItems;
+            propertyGrid1.SelectedObjects = selectedItems;
 		}
 
 		private object[] SelectedItems
@@ -989,6 +989,7 @@ namespace MyNRDesigner
 						{
 							i.MoveToSection(frmBrowse.SelectedSection);
 						}
+						frmBrowse.Dispose();
 					}
 					
                     RefreshTree(_page);
@@ -1048,6 +1049,8 @@ namespace MyNRDesigner
 						else
 						{
 							_fileName += "." + FILE_DEFAULT_EXT;
+							if (!string.IsNullOrEmpty(fileName))
+								fileName = _fileName;
 						}
 					}
 
@@ -1088,6 +1091,17 @@ namespace MyNRDesigner
 			{
 				try
 				{
+					if (!_saved)
+					{
+						DialogResult result = MessageBox.Show("Report was changed and not saved\n\n" +
+							"Save the report before opening another one?",
+							"Warning!", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
+						if (result == DialogResult.Yes)
+							SaveReport(_fileName);
+						if (result == DialogResult.Cancel || (result == DialogResult.Yes && !_saved))
+							return;
+					}
+
                     if (showDialog)
                     {
                         openFile.FileName = "";
@@ -1121,8 +1135,9 @@ namespace MyNRDesigner
 
 						if (openIt)
 						{
-							_report = new Report();
-							_report.LoadFrom(_fileName, false);
+							Report report = new Report();
+							report.LoadFrom(_fileName, false);
+							_report = report;
 							_pageControl.SetPage(_report.Page);
 
 							_undo.Clear();
@@ -1147,6 +1162,12 @@ namespace MyNRDesigner
 				{
 					MessageBox.Show("Error loading the report from '" + _fileName + "'\n" + ex.Message,
 						"Load report", MessageBoxButtons.OK, MessageBoxIcon.Error);
+
+					// the current report stays, under its own file name; at start there is none yet
+					if (_report == null)
+						OpenNewReport();
+					else
+						_fileName = _report.FileName;
 				}
 			}
 			finally
@@ -1167,6 +1188,7 @@ namespace MyNRDesigner
 				{
 					case DialogResult.Yes:
 						SaveReport(_fileName);
+						reset = _saved;
 						break;
 					case DialogResult.Cancel:
 						reset = false;
@@ -1394,6 +1416,7 @@ namespace MyNRDesigner
                                 }
 						    case "AddGroup":
 							    ((Page)o).ActionManager.ManageAction(e.Option.Key.ToString());
+							    _saved = false;
 							    RefreshTree(_page);
 							    break;
 					    }
@@ -1409,6 +1432,7 @@ namespace MyNRDesigner
 								MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
 							{
 								Section s = ((DataSourceBase)o).Section;
+								_saved = false;
 
                                 switch (e.Option.Key.ToString())
                                 {
@@ -1606,7 +1630,9 @@ namespace MyNRDesigner
 
 			foreach (string name in _report.Configuration.ReferencedFiles)
 			{
-				t = Assembly.Load(name).GetType(typeName);
+				// the file that LoadLibrary loaded the type from
+				string file = name.EndsWith(".dll") && _report.FileName.Length > 0 ? Path.GetDirectoryName(_report.FileName) + Path.DirectorySeparatorChar + name : name;
+				t = Assembly.LoadFrom(file).GetType(typeName);
 				if (t != null) { return t; }
 			}
 
@@ -1695,15 +1721,18 @@ namespace MyNRDesigner
                                 false, BindingFlags.CreateInstance, null, new object[] { backupName }, null, null);
 
                 saveFile.FileName = o.FileName;
-                saveFile.ShowDialog();
-                backupName = saveFile.FileName;
+                backupName = saveFile.ShowDialog() == DialogResult.OK ? saveFile.FileName : "";
                 saveFile.FileName = _fileName;
 
                 if (backupName != "")
+                {
+                    o.FileName = backupName;
                     _report.Export(o);
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Error exporting the report\n" + ex.Message, "Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
@@ -1722,6 +1751,7 @@ namespace MyNRDesigner
                         break;
                     case DialogResult.Yes:
                         SaveReport(_fileName);
+                        e.Cancel = !_saved;
                         break;
                 }
             }
@@ -1813,6 +1843,10 @@ namespace MyNRDesigner
 				sw.WriteLine("~description:MyNeoReport Engine update");
 				sw.WriteLine("~n:");
 				sw.WriteLine("~end:");
+			}
+			catch (UnauthorizedAccessException)
+			{
+				// a read-only install folder keeps no release file
 			}
 			finally
 			{

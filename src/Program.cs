@@ -30,13 +30,14 @@ namespace MyNRDesigner
                 formMain.FileName = args[0].ToString();
             }
 
-            // The handler attached earlier takes UI-thread exceptions and does nothing with them,
-            // so the loop keeps running after such an error.
+            // The handler attached earlier shows UI-thread exceptions to the user,
+            // and the loop keeps running after such an error.
             Application.Run(formMain);
         }
 
         private static void ThreadException (object sender, System.Threading.ThreadExceptionEventArgs e)
         {
+            MessageBox.Show(e.Exception.Message, "Unattended Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }
 }

@@ -27,6 +27,8 @@ namespace MyNRDesigner.Tests
 				v10.Close();
 				Assert.True(FwDetector.IsNetfx10Installed());
 
+				// no 1.1 key at all
+				Assert.Equal(-1, FwDetector.GetNetfx11SPLevel());
 				RegistryKey v11 = Registry.LocalMachine.CreateSubKey(NET_FX_11);
 				v11.SetValue("Install", 0);
 				v11.Close();

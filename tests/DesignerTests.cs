@@ -61,6 +61,29 @@ namespace MyNRDesigner.Tests
 				Assert.Same(d.Report.Page, d.Grid.SelectedObject);
 				Assert.Contains("~assembly:NeoDataType.MyNeoReport.dll", File.ReadAllText(Application.StartupPath + "\\myneoreport.txt"));
 			}
+			// a release file that cannot be written, as in a read-only folder, does not stop the start
+			string release = Application.StartupPath + "\\myneoreport.txt";
+			File.Delete(release);
+			Directory.CreateDirectory(release);
+			try
+			{
+				using (DesignerDriver d = new DesignerDriver(null))
+				{
+					Assert.Equal("Page", d.Tree.Nodes[0].Text);
+				}
+			}
+			finally
+			{
+				Directory.Delete(release);
+			}
+		}
+
+		[Fact]
+		public void ErrorOnTheWindowThreadIsShown()
+		{
+			MethodInfo handler = typeof(Program).GetMethod("ThreadException", BindingFlags.NonPublic | BindingFlags.Static);
+			DesignerDriver.Run(delegate { handler.Invoke(null, new object[] { null, new System.Threading.ThreadExceptionEventArgs(new IOException("disk full")) }); },
+				DesignerDriver.Reply("Unattended Error!", DialogResult.OK));
 		}
 
 		[Fact]
@@ -75,6 +98,17 @@ namespace MyNRDesigner.Tests
 				Assert.Empty(page.Nodes[1].Nodes);
 				Assert.EndsWith(") - " + file, d.Form.Text);
 			}
+
+			// a file that fails to load leaves a new report, which is not saved over it
+			File.WriteAllText(file, "<MyNeoReport");
+			DesignerDriver broken = null;
+			DesignerDriver.Run(delegate { broken = new DesignerDriver(file); }, DesignerDriver.Reply("Load report", DialogResult.OK));
+			using (broken)
+			{
+				Assert.Equal("Page", broken.Tree.Nodes[0].Text);
+				DesignerDriver.Run(delegate { broken.Toolbar("tsbSaveReport"); }, DesignerDriver.Reply(null, DialogResult.Cancel));
+				Assert.Equal("<MyNeoReport", File.ReadAllText(file));
+			}
 		}
 
 		[Fact]
@@ -85,6 +119,8 @@ namespace MyNRDesigner.Tests
 				d.ClickNode(d.Report.Page.Sections[1], false);
 				d.ClickOption("Drag TextItem");
 				Assert.EndsWith("*", d.Form.Text);
+				DesignerDriver.Run(delegate { d.Toolbar("tsbNewReport"); }, DesignerDriver.Reply("Warning!", DialogResult.Yes), DesignerDriver.Reply(null, DialogResult.Cancel));
+				Assert.Equal(1, d.Report.Page.Sections[1].Items.Count);
 				DesignerDriver.Run(delegate { d.Toolbar("tsbNewReport"); }, DesignerDriver.Reply("Warning!", DialogResult.No));
 				Assert.Equal(0, d.Report.Page.Sections[1].Items.Count);
 				Assert.EndsWith(" - ", d.Form.Text);
@@ -109,6 +145,23 @@ namespace MyNRDesigner.Tests
 				Assert.Equal(Path.ChangeExtension(old, ".mr6"), d.Report.FileName);
 				Assert.True(File.Exists(d.Report.FileName));
 				Assert.Equal("Body", d.Tree.Nodes[0].Nodes[0].Text);
+
+				// a changed report is kept when the user cancels the question to save it
+				d.ClickNode(d.Report.Page.Sections[0], false);
+				d.ClickOption("Drag TextItem");
+				DesignerDriver.Run(delegate { d.Toolbar("tsbOpenReport"); }, DesignerDriver.Reply("Warning!", DialogResult.Cancel));
+				Assert.Equal(1, d.Report.Page.Sections[0].Items.Count);
+
+				// a file that fails to load leaves the current report, saved under its own name
+				string broken = DesignerDriver.NewFile(".mr6");
+				File.WriteAllText(broken, "<MyNeoReport");
+				DesignerDriver.Run(delegate { d.Toolbar("tsbOpenReport"); },
+					DesignerDriver.Reply("Warning!", DialogResult.No),
+					DesignerDriver.Press("Open MyNeoReport", broken, "Open"),
+					DesignerDriver.Reply("Load report", DialogResult.OK));
+				d.Toolbar("tsbSaveReport");
+				Assert.Equal("<MyNeoReport", File.ReadAllText(broken));
+				Assert.Contains("TextItem1", File.ReadAllText(Path.ChangeExtension(old, ".mr6")));
 			}
 		}
 
@@ -129,6 +182,18 @@ namespace MyNRDesigner.Tests
 					DesignerDriver.Press(null, other, "Save"));
 				Assert.Equal(File.ReadAllText(file), File.ReadAllText(other));
 				Assert.Equal(other, d.Report.FileName);
+			}
+
+			// a report from a file of another extension is saved, once confirmed, into an .mr6 beside it
+			string rpt = Path.ChangeExtension(other, ".rpt");
+			File.Copy(other, rpt);
+			using (DesignerDriver d = new DesignerDriver(rpt))
+			{
+				d.ClickNode(d.Report.Page.Sections[2], false);
+				d.ClickOption("Drag TextItem");
+				DesignerDriver.Run(delegate { d.Toolbar("tsbSaveReport"); }, DesignerDriver.Reply("Warning!", DialogResult.Yes));
+				Assert.Equal(File.ReadAllText(other), File.ReadAllText(rpt));
+				Assert.Contains("NeoDataType.MyNeoReport.TextItem", File.ReadAllText(rpt + ".mr6"));
 			}
 		}
 
@@ -188,6 +253,14 @@ namespace MyNRDesigner.Tests
 				Assert.Equal("FieldItem2", detail.Items[1].Name);
 				Assert.IsType<FieldItem>(detail.Items[1]);
 				Assert.NotNull(d.Tree.GetNode(detail.Items[1]));
+
+				// with two sections selected, each gets one item
+				Section footer = d.Report.Page.Sections[2];
+				d.ClickNode(footer, false);
+				d.ClickNode(detail, true);
+				d.ClickOption("Drag TextItem");
+				Assert.Equal(3, detail.Items.Count);
+				Assert.Equal(1, footer.Items.Count);
 			}
 		}
 
@@ -235,6 +308,7 @@ namespace MyNRDesigner.Tests
 				d.ClickNode(d.Report.Page, false);
 				Assert.Equal(new object[] { "Add group", "Add custom items..." }, d.Options().ToArray());
 				d.ClickOption("Add group");
+				Assert.EndsWith("*", d.Form.Text);
 				Assert.IsType<GroupSection>(d.Report.Page.Sections[1]);
 				Assert.Equal("Group1", d.Tree.Nodes[0].Nodes[1].Text);
 
@@ -259,6 +333,7 @@ namespace MyNRDesigner.Tests
 				Assert.Equal(new object[] { "Use Database", "Use Native Provider" }, d.Options().ToArray());
 				DesignerDriver.Run(delegate { d.ClickOption("Use Database"); }, DesignerDriver.Reply("Warning!", DialogResult.Yes));
 				Assert.IsType<OleDbDataSource>(detail.DataSource);
+				Assert.EndsWith("*", d.Form.Text);
 				Assert.Equal("OleDbDataSource", d.Tree.GetNode(detail).Nodes[0].Text);
 
 				d.ClickNode(detail.DataSource, false);
@@ -358,6 +433,36 @@ namespace MyNRDesigner.Tests
 					DesignerDriver.Press(null, target, "Save"));
 				Assert.Equal(0x89, File.ReadAllBytes(target)[0]);
 			}
+
+			// an exporter of a library the report names by file name, beside the report
+			string library = DesignerDriver.NewFile(".dll");
+			CompilerParameters parameters = new CompilerParameters(new string[] { "System.dll", "System.Drawing.dll", typeof(Report).Assembly.Location }, library);
+			Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(parameters, "namespace Custom { public class CountExportManager : NeoDataType.MyNeoReport.ExportManagerBase {"
+				+ " public CountExportManager(string fileName) : base(fileName) { } public override string Text { get { return \"Page count\"; } }"
+				+ " protected override void Export(System.Drawing.Printing.PreviewPageInfo[] pages) { System.IO.File.WriteAllText(FileName, pages.Length.ToString()); } } }").Errors.HasErrors);
+			Report report = new Report();
+			report.Configuration.ReferencedFiles.Add(Path.GetFileName(library));
+			string file = DesignerDriver.NewFile(".mr6");
+			report.SaveTo(file);
+			target = DesignerDriver.NewFile(".txt");
+			using (DesignerDriver d = new DesignerDriver(file))
+			{
+				ToolStripItem exporter = ((ToolStripMenuItem)d.Get("exportToMenuItem")).DropDownItems[1];
+				Assert.Equal("Page count", exporter.Text);
+				DesignerDriver.Run(delegate { exporter.PerformClick(); }, DesignerDriver.Press(null, target, "Save"));
+				Assert.Equal("1", File.ReadAllText(target));
+
+				// a cancelled dialog exports nothing
+				File.Delete(target);
+				DesignerDriver.Run(delegate { exporter.PerformClick(); }, DesignerDriver.Reply(null, DialogResult.Cancel));
+				Assert.False(File.Exists(target));
+				Assert.StartsWith("<MyNeoReport", File.ReadAllText(file));
+
+				// a failure is shown
+				DesignerDriver.Run(delegate { exporter.PerformClick(); },
+					DesignerDriver.Press(null, Path.Combine(target, "page.txt"), "Save"),
+					DesignerDriver.Reply("Export", DialogResult.OK));
+			}
 		}
 
 		[Fact]
@@ -436,6 +541,8 @@ namespace MyNRDesigner.Tests
 				d.ClickNode(d.Report.Page.Sections[0], false);
 				d.ClickOption("Drag TextItem");
 				DesignerDriver.Run(delegate { d.Form.Close(); }, DesignerDriver.Reply("Warning", DialogResult.Cancel));
+				Assert.True(d.Form.Visible);
+				DesignerDriver.Run(delegate { d.Form.Close(); }, DesignerDriver.Reply("Warning", DialogResult.Yes), DesignerDriver.Reply(null, DialogResult.Cancel));
 				Assert.True(d.Form.Visible);
 				DesignerDriver.Run(delegate { d.Form.Close(); }, DesignerDriver.Reply("Warning", DialogResult.No));
 				Assert.False(d.Form.Visible);

@@ -977,6 +977,7 @@ namespace MyNRDesigner.Forms
 					{
 						currentItem.MoveToSection(f.SelectedSection);
 					}
+					f.Dispose();
 				}
 				if (option.Key.Equals("BrowseForImage"))
 				{
@@ -1039,6 +1040,10 @@ namespace MyNRDesigner.Forms
 					else
 					{
 						_fileName = _fileName + ".mr6";
+						if (!string.IsNullOrEmpty(fileName))
+						{
+							fileName = _fileName;
+						}
 					}
 				}
 				if (save)
@@ -1073,6 +1078,18 @@ namespace MyNRDesigner.Forms
 			{
 				try
 				{
+					if (!_saved)
+					{
+						DialogResult result = MessageBox.Show("Report was modified and not saved\n\nSave the report before opening another one?", "Warning!", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Exclamation);
+						if (result == DialogResult.Yes)
+						{
+							SaveReport(_fileName);
+						}
+						if (result == DialogResult.Cancel || (result == DialogResult.Yes && !_saved))
+						{
+							return;
+						}
+					}
 					if (showDialog)
 					{
 						openFile.FileName = String.Empty;
@@ -1108,8 +1125,9 @@ namespace MyNRDesigner.Forms
 
 						if (load)
 						{
-							_report = new Report();
-							_report.LoadFrom(this._fileName, false);
+							Report report = new Report();
+							report.LoadFrom(this._fileName, false);
+							_report = report;
 							_pageControl.SetPage(_report.Page);
 							_undo.Clear();
 							this.SetUndoButtons();
@@ -1135,6 +1153,15 @@ namespace MyNRDesigner.Forms
 				catch (Exception e)
 				{
 					System.Windows.Forms.MessageBox.Show("Error loading the report from '" + _fileName + "'\n\n" + e.Message, "Load report", MessageBoxButtons.OK, MessageBoxIcon.Error);
+					// the current report stays, under its own file name; at start there is none yet
+					if (_report == null)
+					{
+						OpenNewReport();
+					}
+					else
+					{
+						this._fileName = _report.FileName;
+					}
 				}
 			}
 			finally
@@ -1157,6 +1184,7 @@ namespace MyNRDesigner.Forms
 						break;
 					case DialogResult.Yes:
 						SaveReport(_fileName);
+						continueLoading = _saved;
 						break;
 				}
 			}
@@ -1416,6 +1444,7 @@ namespace MyNRDesigner.Forms
 								break;
 							case "AddGroup":
 								((Page)o).ActionManager.ManageAction(e.Option.Key.ToString());
+								_saved = false;
 								RefreshTree(_page, new object[] { _page });
 								break;
 						}
@@ -1427,6 +1456,7 @@ namespace MyNRDesigner.Forms
 						if (dr == DialogResult.Yes)
 						{
 							Section section = ((DataSourceBase)o).Section;
+							_saved = false;
 							switch (e.Option.Key.ToString())
 							{
 								case "UseTable":
@@ -1453,6 +1483,11 @@ namespace MyNRDesigner.Forms
 						this.ManageItem(e.Option);
 					}
 					this.RefreshTree(_page, this.reportTreePanel.SelectedItems);
+					if (o is Section || o is ItemBase)
+					{
+						// ManageItemContainer and ManageItem act on every selected node at once
+						break;
+					}
 				}
 			}
 		}
@@ -1610,7 +1645,9 @@ namespace MyNRDesigner.Forms
 			}
 			foreach(string asm in _report.Configuration.ReferencedFiles)
 			{
-				toRet =	Assembly.Load(asm).GetType(typeName);
+				// the file that LoadLibrary loaded the type from
+				string file = asm.EndsWith(".dll") && _report.FileName.Length > 0 ? Path.GetDirectoryName(_report.FileName) + Path.DirectorySeparatorChar + asm : asm;
+				toRet =	Assembly.LoadFrom(file).GetType(typeName);
 				if (toRet != null)
 					return toRet;
 			}
@@ -1725,9 +1762,7 @@ namespace MyNRDesigner.Forms
 				Assembly st = t.Assembly;
 				ExportManagerBase em = (ExportManagerBase)st.CreateInstance(exporterName, false, BindingFlags.Default | BindingFlags.CreateInstance, null, new string[] {fileName}, null, null);
 				saveFile.FileName = em.FileName;
-				this.saveFile.ShowDialog();
-
-				fileName = saveFile.FileName;
+				fileName = this.saveFile.ShowDialog() == DialogResult.OK ? saveFile.FileName : "";
 				saveFile.FileName = _fileName;
 				if (fileName != "")
 				{
@@ -1735,8 +1770,9 @@ namespace MyNRDesigner.Forms
 					this._report.Export(em);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				MessageBox.Show("Error exporting the report\n" + ex.Message, "Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			finally
 			{
@@ -1753,6 +1789,7 @@ namespace MyNRDesigner.Forms
 				{
 					case System.Windows.Forms.DialogResult.Yes:
 						this.SaveReport(this._fileName);
+						e.Cancel = !this._saved;
 						break;
 					case System.Windows.Forms.DialogResult.No:
 						break;
@@ -1817,6 +1854,10 @@ namespace MyNRDesigner.Forms
 				writer.WriteLine("~description:MyNeoReport Engine update");
 				writer.WriteLine("~n:");
 				writer.WriteLine("~end:");
+			}
+			catch (UnauthorizedAccessException)
+			{
+				// a read-only install folder keeps no release file
 			}
 			finally
 			{
