@@ -32,8 +32,7 @@ namespace MyNRDesigner
         {
             get 
             {
-                string ver = _assembly.GetName().Version.ToString();
-                return ver;
+                return _assembly.GetName().Version.ToString();
             }
         }
 
@@ -49,8 +48,7 @@ namespace MyNRDesigner
                 DateTime dt = this.ReleaseDate;
                 // Each part is written in hex, and month and day are padded on the left with 'N',
                 // not '0'. For example, 2013-03-05 gives "7DD" + "N3" + "N5" = "7DDN3N5".
-                string s = dt.Year.ToString("X") + dt.Month.ToString("X").PadLeft(2,'N') + dt.Day.ToString("X").PadLeft(2,'N');
-                return s; 
+                return dt.Year.ToString("X") + dt.Month.ToString("X").PadLeft(2,'N') + dt.Day.ToString("X").PadLeft(2,'N');
             }
         }
 
@@ -74,8 +72,7 @@ namespace MyNRDesigner
                 // returned then is that of a missing file, not of the assembly's own file.
                 string filepath = _assembly.Location;
                 // This is the file's local last-write time, not a date stored in the assembly.
-                DateTime dt = filepath.Length > 0 ? File.GetLastWriteTime(filepath) : DateTime.FromFileTime(0);
-                return dt;
+                return filepath.Length > 0 ? File.GetLastWriteTime(filepath) : DateTime.FromFileTime(0);
             }
         }
 
@@ -85,12 +82,10 @@ namespace MyNRDesigner
         /// </summary>
         public override string ToString()
         {
-            string s = "Version:            " + this.Version + Environment.NewLine
-                       + "Build code:         " + this.BuildCode + Environment.NewLine
-                       + "Framework version:  " + FrameworkVersion + Environment.NewLine
-                       + "Release date:       " + this.ReleaseDate.ToString("yyyy/MM/dd");
-
-            return s;
+            return "Version:            " + this.Version + Environment.NewLine
+                   + "Build code:         " + this.BuildCode + Environment.NewLine
+                   + "Framework version:  " + FrameworkVersion + Environment.NewLine
+                   + "Release date:       " + this.ReleaseDate.ToString("yyyy/MM/dd");
         }
     }
 }

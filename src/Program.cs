@@ -27,7 +27,7 @@ namespace MyNRDesigner
 
             if (args.Length > 0)
             {
-                formMain.FileName = args[0].ToString();
+                formMain.FileName = args[0];
             }
 
             // The handler attached earlier shows UI-thread exceptions to the user,
