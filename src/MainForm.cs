@@ -33,7 +33,7 @@ namespace MyNRDesigner
 		private SaveFileDialog saveFile;
 		private PictureBox pictureBox1;
 		private ToolTip ttDiagnostic;
-		private TabControl tabControl1;
+		private TabControl designerTabs;
 		private TabPage tabPageDesign;
 		private TabPage tabPagePreview;
 		private TabPage tabPageScript;
@@ -59,13 +59,13 @@ namespace MyNRDesigner
 		private ToolStripSeparator toolStripSeparator4;
 		private ToolStripButton tsbOptions;
 		private ImageList actionImageList;
-		private MyTabbedPanel userControl11;
+		private MyTabbedPanel treeTabbedPanel;
 		private MyTreePanel reportTreePanel;
 		private ListView messageList;
 		private ColumnHeader messageColumn;
 		private Label lblSelectedObject;
 		private PropertyGrid propertyGrid1;
-		private MyTabbedPanel tabbedPanel1;
+		private MyTabbedPanel propertyTabbedPanel;
 		private Button button1;
   
 		private int MIN_TREE_IMAGES_IDX;
@@ -147,7 +147,7 @@ namespace MyNRDesigner
             this.openFile = new System.Windows.Forms.OpenFileDialog();
             this.saveFile = new System.Windows.Forms.SaveFileDialog();
             this.ttDiagnostic = new System.Windows.Forms.ToolTip(this.components);
-            this.tabControl1 = new System.Windows.Forms.TabControl();
+            this.designerTabs = new System.Windows.Forms.TabControl();
             this.tabPageDesign = new System.Windows.Forms.TabPage();
             this.tabPageMessages = new System.Windows.Forms.TabPage();
             this.messageList = new System.Windows.Forms.ListView();
@@ -158,22 +158,22 @@ namespace MyNRDesigner
             this.actionImageList = new System.Windows.Forms.ImageList(this.components);
             this.scriptTextbox = new NeoDataType.Windows.Forms.ScriptTextbox();
             this.txtSource = new NeoDataType.Windows.Forms.ScriptTextbox();
-            this.tabbedPanel1 = new MyNRDesigner.Forms.MyTabbedPanel();
+            this.propertyTabbedPanel = new MyNRDesigner.Forms.MyTabbedPanel();
             this.propertyGrid1 = new System.Windows.Forms.PropertyGrid();
             this.lblSelectedObject = new System.Windows.Forms.Label();
-            this.userControl11 = new MyNRDesigner.Forms.MyTabbedPanel();
+            this.treeTabbedPanel = new MyNRDesigner.Forms.MyTabbedPanel();
             this.reportTreePanel = new MyNRDesigner.UI.MyTreePanel();
             System.Windows.Forms.ImageList tabsImageList;
             System.Windows.Forms.ImageList errorImageList;
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.topPanel.SuspendLayout();
             this.reportToolbar.SuspendLayout();
-            this.tabControl1.SuspendLayout();
+            this.designerTabs.SuspendLayout();
             this.tabPageMessages.SuspendLayout();
             this.tabPageScript.SuspendLayout();
             this.tabPageSource.SuspendLayout();
-            this.tabbedPanel1.SuspendLayout();
-            this.userControl11.SuspendLayout();
+            this.propertyTabbedPanel.SuspendLayout();
+            this.treeTabbedPanel.SuspendLayout();
             this.SuspendLayout();
             // 
             // tabsImageList
@@ -285,7 +285,7 @@ namespace MyNRDesigner
             this.reportToolbar.Size = new System.Drawing.Size(767, 36);
             this.reportToolbar.TabIndex = 1;
             this.reportToolbar.Text = "toolStrip1";
-            this.reportToolbar.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.toolStrip1_ItemClicked);
+            this.reportToolbar.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.reportToolbar_ItemClicked);
             // 
             // tsbNewReport
             // 
@@ -324,7 +324,7 @@ namespace MyNRDesigner
             this.saveMenuItem.Name = "saveMenuItem";
             this.saveMenuItem.Size = new System.Drawing.Size(160, 22);
             this.saveMenuItem.Text = "Save Report";
-            this.saveMenuItem.Click += new System.EventHandler(this.saveMenuItem_Click_1);
+            this.saveMenuItem.Click += new System.EventHandler(this.saveMenuItem_Click);
             // 
             // saveReportAsMenuItem
             // 
@@ -366,7 +366,7 @@ namespace MyNRDesigner
             this.selectPrinterMenuItem.Name = "selectPrinterMenuItem";
             this.selectPrinterMenuItem.Size = new System.Drawing.Size(152, 22);
             this.selectPrinterMenuItem.Text = "Select printer...";
-            this.selectPrinterMenuItem.Click += new System.EventHandler(this.showPreviewOnMenuItem_Click);
+            this.selectPrinterMenuItem.Click += new System.EventHandler(this.selectPrinterMenuItem_Click);
             // 
             // toolStripSeparator3
             // 
@@ -451,23 +451,23 @@ namespace MyNRDesigner
             this.ttDiagnostic.InitialDelay = 500;
             this.ttDiagnostic.ReshowDelay = 100;
             // 
-            // tabControl1
+            // designerTabs
             // 
-            this.tabControl1.Controls.Add(this.tabPageDesign);
-            this.tabControl1.Controls.Add(this.tabPagePreview);
-            this.tabControl1.Controls.Add(this.tabPageMessages);
-            this.tabControl1.Controls.Add(this.tabPageScript);
-            this.tabControl1.Controls.Add(this.tabPageSource);
-            this.tabControl1.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.tabControl1.ImageList = tabsImageList;
-            this.tabControl1.ItemSize = new System.Drawing.Size(45, 18);
-            this.tabControl1.Location = new System.Drawing.Point(184, 42);
-            this.tabControl1.Name = "tabControl1";
-            this.tabControl1.Padding = new System.Drawing.Point(10, 4);
-            this.tabControl1.SelectedIndex = 0;
-            this.tabControl1.Size = new System.Drawing.Size(398, 353);
-            this.tabControl1.TabIndex = 9;
-            this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.tabControl1_SelectedIndexChanged);
+            this.designerTabs.Controls.Add(this.tabPageDesign);
+            this.designerTabs.Controls.Add(this.tabPagePreview);
+            this.designerTabs.Controls.Add(this.tabPageMessages);
+            this.designerTabs.Controls.Add(this.tabPageScript);
+            this.designerTabs.Controls.Add(this.tabPageSource);
+            this.designerTabs.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.designerTabs.ImageList = tabsImageList;
+            this.designerTabs.ItemSize = new System.Drawing.Size(45, 18);
+            this.designerTabs.Location = new System.Drawing.Point(184, 42);
+            this.designerTabs.Name = "designerTabs";
+            this.designerTabs.Padding = new System.Drawing.Point(10, 4);
+            this.designerTabs.SelectedIndex = 0;
+            this.designerTabs.Size = new System.Drawing.Size(398, 353);
+            this.designerTabs.TabIndex = 9;
+            this.designerTabs.SelectedIndexChanged += new System.EventHandler(this.designerTabs_SelectedIndexChanged);
             // 
             // tabPageDesign
             // 
@@ -574,16 +574,16 @@ namespace MyNRDesigner
             this.txtSource.Size = new System.Drawing.Size(384, 321);
             this.txtSource.TabIndex = 2;
             // 
-            // tabbedPanel1
+            // propertyTabbedPanel
             // 
-            this.tabbedPanel1.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
-            this.tabbedPanel1.Controls.Add(this.propertyGrid1);
-            this.tabbedPanel1.Controls.Add(this.lblSelectedObject);
-            this.tabbedPanel1.Dock = System.Windows.Forms.DockStyle.Right;
-            this.tabbedPanel1.Location = new System.Drawing.Point(586, 42);
-            this.tabbedPanel1.Name = "tabbedPanel1";
-            this.tabbedPanel1.Size = new System.Drawing.Size(181, 353);
-            this.tabbedPanel1.TabIndex = 0;
+            this.propertyTabbedPanel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
+            this.propertyTabbedPanel.Controls.Add(this.propertyGrid1);
+            this.propertyTabbedPanel.Controls.Add(this.lblSelectedObject);
+            this.propertyTabbedPanel.Dock = System.Windows.Forms.DockStyle.Right;
+            this.propertyTabbedPanel.Location = new System.Drawing.Point(586, 42);
+            this.propertyTabbedPanel.Name = "propertyTabbedPanel";
+            this.propertyTabbedPanel.Size = new System.Drawing.Size(181, 353);
+            this.propertyTabbedPanel.TabIndex = 0;
             // 
             // propertyGrid1
             // 
@@ -607,15 +607,15 @@ namespace MyNRDesigner
             this.lblSelectedObject.Size = new System.Drawing.Size(181, 24);
             this.lblSelectedObject.TabIndex = 5;
             // 
-            // userControl11
+            // treeTabbedPanel
             // 
-            this.userControl11.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
-            this.userControl11.Controls.Add(this.reportTreePanel);
-            this.userControl11.Dock = System.Windows.Forms.DockStyle.Left;
-            this.userControl11.Location = new System.Drawing.Point(0, 42);
-            this.userControl11.Name = "userControl11";
-            this.userControl11.Size = new System.Drawing.Size(180, 353);
-            this.userControl11.TabIndex = 12;
+            this.treeTabbedPanel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
+            this.treeTabbedPanel.Controls.Add(this.reportTreePanel);
+            this.treeTabbedPanel.Dock = System.Windows.Forms.DockStyle.Left;
+            this.treeTabbedPanel.Location = new System.Drawing.Point(0, 42);
+            this.treeTabbedPanel.Name = "treeTabbedPanel";
+            this.treeTabbedPanel.Size = new System.Drawing.Size(180, 353);
+            this.treeTabbedPanel.TabIndex = 12;
             // 
             // reportTreePanel
             // 
@@ -633,11 +633,11 @@ namespace MyNRDesigner
             // 
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.ClientSize = new System.Drawing.Size(767, 451);
-            this.Controls.Add(this.tabControl1);
+            this.Controls.Add(this.designerTabs);
             this.Controls.Add(this.rightSplitter);
-            this.Controls.Add(this.tabbedPanel1);
+            this.Controls.Add(this.propertyTabbedPanel);
             this.Controls.Add(this.leftSplitter);
-            this.Controls.Add(this.userControl11);
+            this.Controls.Add(this.treeTabbedPanel);
             this.Controls.Add(this.bottomSplitter);
             this.Controls.Add(this.bottomPanel);
             this.Controls.Add(this.topPanel);
@@ -652,12 +652,12 @@ namespace MyNRDesigner
             this.topPanel.PerformLayout();
             this.reportToolbar.ResumeLayout(false);
             this.reportToolbar.PerformLayout();
-            this.tabControl1.ResumeLayout(false);
+            this.designerTabs.ResumeLayout(false);
             this.tabPageMessages.ResumeLayout(false);
             this.tabPageScript.ResumeLayout(false);
             this.tabPageSource.ResumeLayout(false);
-            this.tabbedPanel1.ResumeLayout(false);
-            this.userControl11.ResumeLayout(false);
+            this.propertyTabbedPanel.ResumeLayout(false);
+            this.treeTabbedPanel.ResumeLayout(false);
             this.ResumeLayout(false);
 
 		}
@@ -1244,12 +1244,12 @@ namespace MyNRDesigner
 				{
 					AddMessages(rm);
 				}
-				tabControl1.TabPages["tabPageMessages"].Text = rms.Length + " Messages";
+				designerTabs.TabPages["tabPageMessages"].Text = rms.Length + " Messages";
 			}
 			else
 			{
 				AddMessages(new ReportMessage(ReportMessageLevel.Normal, "All ok!"));
-				tabControl1.TabPages["tabPageMessages"].Text = "Messages";
+				designerTabs.TabPages["tabPageMessages"].Text = "Messages";
 			}
 		}
 
@@ -1639,7 +1639,7 @@ namespace MyNRDesigner
 			return null;
 		}
 
-		private void toolStrip1_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
+		private void reportToolbar_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
 		{
 			switch (e.ClickedItem.Name)
 			{
@@ -1684,7 +1684,7 @@ namespace MyNRDesigner
 			}
 		}
 
-		private void saveMenuItem_Click_1(object sender, EventArgs e)
+		private void saveMenuItem_Click(object sender, EventArgs e)
 		{
 			SaveReport(_fileName);
 		}
@@ -1699,7 +1699,7 @@ namespace MyNRDesigner
 			ShowPreview(null);
 		}
 
-        private void showPreviewOnMenuItem_Click(object sender, EventArgs e)
+        private void selectPrinterMenuItem_Click(object sender, EventArgs e)
         {
             if (_report.ShowPrinterDialog() == DialogResult.OK)
             {
@@ -1788,9 +1788,9 @@ namespace MyNRDesigner
 			System.Diagnostics.Process.Start("http://www.reportvendor.example");
 		}
 
-		private void tabControl1_SelectedIndexChanged(object sender, System.EventArgs e)
+		private void designerTabs_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			switch (tabControl1.SelectedIndex)
+			switch (designerTabs.SelectedIndex)
 			{
 				case 1:
 					ShowPreview(_preview);

@@ -64,11 +64,11 @@ namespace MyNRDesigner.Forms
 		private ToolStripSeparator toolStripSeparator4;
 		private ToolStripButton tsbOptions;
         private ImageList actionImageList;
-    	private MyTabbedPanel userControl11;
+    	private MyTabbedPanel treeTabbedPanel;
 		private MyTreePanel reportTreePanel;
 		private Label lblSelectedObject;
 		private PropertyGrid propertyGrid1;
-		private MyTabbedPanel tabbedPanel1;
+		private MyTabbedPanel propertyTabbedPanel;
         private TabPage tabPageSource;
         private ScriptTextbox txtSource;
         private TabPage tabPageScript;
@@ -153,10 +153,10 @@ namespace MyNRDesigner.Forms
             this.messageColumn = new System.Windows.Forms.ColumnHeader();
             this.tabPageDesign = new System.Windows.Forms.TabPage();
             this.designerTabs = new System.Windows.Forms.TabControl();
-            this.tabbedPanel1 = new MyNRDesigner.UI.MyTabbedPanel();
+            this.propertyTabbedPanel = new MyNRDesigner.UI.MyTabbedPanel();
             this.propertyGrid1 = new System.Windows.Forms.PropertyGrid();
             this.lblSelectedObject = new System.Windows.Forms.Label();
-            this.userControl11 = new MyNRDesigner.UI.MyTabbedPanel();
+            this.treeTabbedPanel = new MyNRDesigner.UI.MyTabbedPanel();
             this.reportTreePanel = new MyNRDesigner.UI.MyTreePanel();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.tsbNewReport = new System.Windows.Forms.ToolStripButton();
@@ -182,8 +182,8 @@ namespace MyNRDesigner.Forms
             this.previewSplit.Panel2.SuspendLayout();
             this.previewSplit.SuspendLayout();
             this.designerTabs.SuspendLayout();
-            this.tabbedPanel1.SuspendLayout();
-            this.userControl11.SuspendLayout();
+            this.propertyTabbedPanel.SuspendLayout();
+            this.treeTabbedPanel.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.SuspendLayout();
             // 
@@ -269,7 +269,7 @@ namespace MyNRDesigner.Forms
             this.reportToolbar.Size = new System.Drawing.Size(765, 36);
             this.reportToolbar.TabIndex = 1;
             this.reportToolbar.Text = "toolStrip1";
-            this.reportToolbar.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.toolStrip1_ItemClicked);
+            this.reportToolbar.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.reportToolbar_ItemClicked);
             // 
             // toolStripSeparator1
             // 
@@ -449,16 +449,16 @@ namespace MyNRDesigner.Forms
             this.designerTabs.TabIndex = 9;
             this.designerTabs.SelectedIndexChanged += new System.EventHandler(this.designerTabs_SelectedIndexChanged);
             // 
-            // tabbedPanel1
+            // propertyTabbedPanel
             // 
-            this.tabbedPanel1.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
-            this.tabbedPanel1.Controls.Add(this.propertyGrid1);
-            this.tabbedPanel1.Controls.Add(this.lblSelectedObject);
-            this.tabbedPanel1.Dock = System.Windows.Forms.DockStyle.Right;
-            this.tabbedPanel1.Location = new System.Drawing.Point(584, 42);
-            this.tabbedPanel1.Name = "tabbedPanel1";
-            this.tabbedPanel1.Size = new System.Drawing.Size(181, 351);
-            this.tabbedPanel1.TabIndex = 0;
+            this.propertyTabbedPanel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
+            this.propertyTabbedPanel.Controls.Add(this.propertyGrid1);
+            this.propertyTabbedPanel.Controls.Add(this.lblSelectedObject);
+            this.propertyTabbedPanel.Dock = System.Windows.Forms.DockStyle.Right;
+            this.propertyTabbedPanel.Location = new System.Drawing.Point(584, 42);
+            this.propertyTabbedPanel.Name = "propertyTabbedPanel";
+            this.propertyTabbedPanel.Size = new System.Drawing.Size(181, 351);
+            this.propertyTabbedPanel.TabIndex = 0;
             // 
             // propertyGrid1
             // 
@@ -483,15 +483,15 @@ namespace MyNRDesigner.Forms
             this.lblSelectedObject.Size = new System.Drawing.Size(181, 24);
             this.lblSelectedObject.TabIndex = 5;
             // 
-            // userControl11
+            // treeTabbedPanel
             // 
-            this.userControl11.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
-            this.userControl11.Controls.Add(this.reportTreePanel);
-            this.userControl11.Dock = System.Windows.Forms.DockStyle.Left;
-            this.userControl11.Location = new System.Drawing.Point(0, 42);
-            this.userControl11.Name = "userControl11";
-            this.userControl11.Size = new System.Drawing.Size(180, 351);
-            this.userControl11.TabIndex = 12;
+            this.treeTabbedPanel.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(255)))), ((int)(((byte)(192)))));
+            this.treeTabbedPanel.Controls.Add(this.reportTreePanel);
+            this.treeTabbedPanel.Dock = System.Windows.Forms.DockStyle.Left;
+            this.treeTabbedPanel.Location = new System.Drawing.Point(0, 42);
+            this.treeTabbedPanel.Name = "treeTabbedPanel";
+            this.treeTabbedPanel.Size = new System.Drawing.Size(180, 351);
+            this.treeTabbedPanel.TabIndex = 12;
             // 
             // reportTreePanel
             // 
@@ -556,7 +556,7 @@ namespace MyNRDesigner.Forms
             this.saveMenuItem.Name = "saveMenuItem";
             this.saveMenuItem.Size = new System.Drawing.Size(160, 22);
             this.saveMenuItem.Text = "Save Report";
-            this.saveMenuItem.Click += new System.EventHandler(this.saveMenuItem_Click_1);
+            this.saveMenuItem.Click += new System.EventHandler(this.saveMenuItem_Click);
             // 
             // saveReportAsMenuItem
             // 
@@ -593,7 +593,7 @@ namespace MyNRDesigner.Forms
             this.selectPrinterMenuItem.Name = "selectPrinterMenuItem";
             this.selectPrinterMenuItem.Size = new System.Drawing.Size(152, 22);
             this.selectPrinterMenuItem.Text = "Select printer...";
-            this.selectPrinterMenuItem.Click += new System.EventHandler(this.showPreviewOnMenuItem_Click);
+            this.selectPrinterMenuItem.Click += new System.EventHandler(this.selectPrinterMenuItem_Click);
             // 
             // toolStripSeparator3
             // 
@@ -639,9 +639,9 @@ namespace MyNRDesigner.Forms
             this.ClientSize = new System.Drawing.Size(765, 449);
             this.Controls.Add(this.designerTabs);
             this.Controls.Add(this.rightSplitter);
-            this.Controls.Add(this.tabbedPanel1);
+            this.Controls.Add(this.propertyTabbedPanel);
             this.Controls.Add(this.leftSplitter);
-            this.Controls.Add(this.userControl11);
+            this.Controls.Add(this.treeTabbedPanel);
             this.Controls.Add(this.bottomSplitter);
             this.Controls.Add(this.bottomPanel);
             this.Controls.Add(this.topPanel);
@@ -661,8 +661,8 @@ namespace MyNRDesigner.Forms
             this.previewSplit.Panel2.ResumeLayout(false);
             this.previewSplit.ResumeLayout(false);
             this.designerTabs.ResumeLayout(false);
-            this.tabbedPanel1.ResumeLayout(false);
-            this.userControl11.ResumeLayout(false);
+            this.propertyTabbedPanel.ResumeLayout(false);
+            this.treeTabbedPanel.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);
 
@@ -1655,7 +1655,7 @@ namespace MyNRDesigner.Forms
 		}
 		#endregion
 
-		private void toolStrip1_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
+		private void reportToolbar_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
 		{
 
 			switch(e.ClickedItem.Name)
@@ -1727,7 +1727,7 @@ namespace MyNRDesigner.Forms
 			}
 		}
 
-		private void saveMenuItem_Click_1(object sender, EventArgs e)
+		private void saveMenuItem_Click(object sender, EventArgs e)
 		{
 			this.SaveReport(this._fileName);
 		}
@@ -1742,7 +1742,7 @@ namespace MyNRDesigner.Forms
 			this.ShowPreview(null);
 		}
 
-		private void showPreviewOnMenuItem_Click(object sender, EventArgs e)
+		private void selectPrinterMenuItem_Click(object sender, EventArgs e)
 		{
 			if (this._report.ShowPrinterDialog() == DialogResult.OK)
 			{
