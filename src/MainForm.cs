@@ -667,11 +667,11 @@ namespace MyNRDesigner
 		{
                 if (_lastSaveState != _saved)
                 {
-                    AssemblyName rName = Assembly.GetExecutingAssembly().GetName();
-                    AssemblyName pName = Assembly.GetAssembly(typeof(Page)).GetName();
+                    AssemblyName designerAssemblyName = Assembly.GetExecutingAssembly().GetName();
+                    AssemblyName libraryAssemblyName = Assembly.GetAssembly(typeof(Page)).GetName();
 
-                    Text = "MyNeoReport Designer v " + rName.Version.Major + "." + rName.Version.Minor + "." + rName.Version.Build
-                        + " (Engine v " + pName.Version.Major + "." + pName.Version.Minor + "." + pName.Version.Build + ") - " + _report.FileName;
+                    Text = "MyNeoReport Designer v " + designerAssemblyName.Version.Major + "." + designerAssemblyName.Version.Minor + "." + designerAssemblyName.Version.Build
+                        + " (Engine v " + libraryAssemblyName.Version.Major + "." + libraryAssemblyName.Version.Minor + "." + libraryAssemblyName.Version.Build + ") - " + _report.FileName;
                     if (!_saved)
                         Text += "*";
                     _lastSaveState = _saved;
@@ -726,8 +726,8 @@ namespace MyNRDesigner
 				{
 					if (reportTreePanel.SelectedNodes.Length > 0)
 					{
-                		MyTreeNode node1 = (MyTreeNode)reportTreePanel.SelectedNodes[0];
-						if (node1.Level != node.Level || !ItemsAreCompatible(node1.Item, node.Item))
+                		MyTreeNode selectedNode = (MyTreeNode)reportTreePanel.SelectedNodes[0];
+						if (selectedNode.Level != node.Level || !ItemsAreCompatible(selectedNode.Item, node.Item))
 						{
 							reportTreePanel.DeselectAll();
 						}
@@ -746,11 +746,11 @@ namespace MyNRDesigner
 
 		private void Section_Drag(object sender, ItemDragEventArgs e)
 		{
-			ItemBaseCollection itens = e.Items;
-			if (itens.Count > 0)
+			ItemBaseCollection items = e.Items;
+			if (items.Count > 0)
 			{
 				_saved = false;
-				for (int i=0;i<itens.Count;i++)
+				for (int i=0;i<items.Count;i++)
 				{
 					if (e.Status == DragItemStatus.Finish)
 					{
@@ -804,8 +804,8 @@ namespace MyNRDesigner
 
             object[] selectedItems = SelectedItems;
 
-            bool sameReport = (object)_page == (object)p;
-            if (!sameReport)
+            bool samePage = _page == p;
+            if (!samePage)
             {
                 _page = p;
 
@@ -972,8 +972,8 @@ namespace MyNRDesigner
 			{
                 ItemBase i = (ItemBase)o;
 
-                string ocName = option.Key.ToString();
-                i.ActionManager.ManageAction(ocName);
+                string selectedOption = option.Key.ToString();
+                i.ActionManager.ManageAction(selectedOption);
 
 				if (option.Key.Equals("Remove") || option.Key.Equals("Duplicate"))
 				{
@@ -1299,7 +1299,7 @@ namespace MyNRDesigner
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show("Error while previewing the report \n" + ex.Message + "\n" + ex.StackTrace.ToString(), 
+				MessageBox.Show("Error while previewing the report \n" + ex.Message + "\n" + ex.StackTrace, 
 					"Preview", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
@@ -1337,8 +1337,8 @@ namespace MyNRDesigner
 				{
 					reportTreePanel.AddOptionSpace();
 					
-					ObjectAction OptMoveToSection = new ObjectAction("Move to section...", "MoveToSection", actionImageList.Images[0]);
-					reportTreePanel.AddOptionButton(OptMoveToSection.Text, OptMoveToSection.Image, OptMoveToSection.Key);
+					ObjectAction moveToSection = new ObjectAction("Move to section...", "MoveToSection", actionImageList.Images[0]);
+					reportTreePanel.AddOptionButton(moveToSection.Text, moveToSection.Image, moveToSection.Key);
 
 				}
 				else if (node.Item is DataSourceBase)
@@ -1712,22 +1712,21 @@ namespace MyNRDesigner
         {
             try
             {
-                string backupName = _fileName;
+                string fileName = _fileName;
 
                 string typeName = _exporters[((ToolStripDropDownItem)sender).Text].ToString();
                 System.Type t = MyGetType(typeName);
-                Assembly asm = t.Assembly;
-                ExportManagerBase o = (ExportManagerBase)asm.CreateInstance(typeName,
-                                false, BindingFlags.CreateInstance, null, new object[] { backupName }, null, null);
+                ExportManagerBase em = (ExportManagerBase)t.Assembly.CreateInstance(typeName,
+                                false, BindingFlags.CreateInstance, null, new object[] { fileName }, null, null);
 
-                saveFile.FileName = o.FileName;
-                backupName = saveFile.ShowDialog() == DialogResult.OK ? saveFile.FileName : "";
+                saveFile.FileName = em.FileName;
+                fileName = saveFile.ShowDialog() == DialogResult.OK ? saveFile.FileName : "";
                 saveFile.FileName = _fileName;
 
-                if (backupName != "")
+                if (fileName != "")
                 {
-                    o.FileName = backupName;
-                    _report.Export(o);
+                    em.FileName = fileName;
+                    _report.Export(em);
                 }
             }
             catch (Exception ex)
@@ -1864,10 +1863,10 @@ namespace MyNRDesigner
         {
             if (reportTreePanel.SelectedNodes.Length > 0)
             {
-                MyTreeNode node1 = (MyTreeNode)reportTreePanel.SelectedNodes[0];
+                MyTreeNode selectedNode = (MyTreeNode)reportTreePanel.SelectedNodes[0];
                 MyTreeNode node = (MyTreeNode)e.Node;
 
-                if (node1.Level != node.Level || !ItemsAreCompatible(node1.Item, node.Item))
+                if (selectedNode.Level != node.Level || !ItemsAreCompatible(selectedNode.Item, node.Item))
                 {
                     reportTreePanel.DeselectAll();
                 }

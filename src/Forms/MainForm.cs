@@ -682,9 +682,9 @@ namespace MyNRDesigner.Forms
 					designerAssemblyName.Version.Minor + "." + 
 					designerAssemblyName.Version.Build + " " +
 					"(Engine v " +
-					+ libraryAssemblyName.Version.Major + "." +
-					+ libraryAssemblyName.Version.Minor + "." +
-					+ libraryAssemblyName.Version.Build + ") - " + 
+					libraryAssemblyName.Version.Major + "." +
+					libraryAssemblyName.Version.Minor + "." +
+					libraryAssemblyName.Version.Build + ") - " + 
 					this._report.FileName;
 				if (!_saved)
 					Text = Text +"*";
@@ -1006,13 +1006,11 @@ namespace MyNRDesigner.Forms
 
 			if (item is ObjectBase)
 			{
-				MyTreeNode n = (MyTreeNode)reportTreePanel.GetNode((ObjectBase)item);
-				n.Refresh();
+				reportTreePanel.GetNode(item).Refresh();
 			}
 			if (item is DataSourceBase)
 			{
-				MyTreeNode n = (MyTreeNode)reportTreePanel.GetNode((DataSourceBase)item);
-				n.Refresh();
+				reportTreePanel.GetNode(item).Refresh();
 			}
 
 			_saved = false;
@@ -1287,7 +1285,7 @@ namespace MyNRDesigner.Forms
 			}
 			catch (Exception e)
 			{
-				MessageBox.Show("Error while previewing the report \n" + e.Message + "\n" + e.StackTrace.ToString(), "Preview", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show("Error while previewing the report \n" + e.Message + "\n" + e.StackTrace, "Preview", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -1759,8 +1757,7 @@ namespace MyNRDesigner.Forms
 				string fileName = this._fileName;
 				string exporterName = this._exporters[((ToolStripDropDownItem)sender).Text].ToString();
 				Type t = this.MyGetType(exporterName);
-				Assembly st = t.Assembly;
-				ExportManagerBase em = (ExportManagerBase)st.CreateInstance(exporterName, false, BindingFlags.Default | BindingFlags.CreateInstance, null, new string[] {fileName}, null, null);
+				ExportManagerBase em = (ExportManagerBase)t.Assembly.CreateInstance(exporterName, false, BindingFlags.Default | BindingFlags.CreateInstance, null, new string[] {fileName}, null, null);
 				saveFile.FileName = em.FileName;
 				fileName = this.saveFile.ShowDialog() == DialogResult.OK ? saveFile.FileName : "";
 				saveFile.FileName = _fileName;
